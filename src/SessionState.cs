@@ -1,0 +1,6 @@
+/*
+ * Session outcomes: usable, allowed offline within a grace period, or login required.
+ */
+namespace MocraEngine;
+
+public enum SessionState { Ok, OfflineGrace, NeedLogin }
