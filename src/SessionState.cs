@@ -3,4 +3,4 @@
  */
 namespace MocraEngine;
 
-public enum SessionState { Ok, OfflineGrace, NeedLogin }
+public enum SessionState { Ok, SubscriberActive = Ok, OfflineGrace, NeedLogin }
