@@ -5,7 +5,6 @@
  * holds for OfflineGrace. A refused session is dropped.
  */
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
@@ -65,7 +64,8 @@ public static class AuthService
             Save(s with { CheckedUtc = DateTime.UtcNow });
             return SessionState.SubscriberActive;
         }
-        if (r.Error == "network")
+        // Api's own codes: the server gave no answer of its own, so the last confirmation holds.
+        if (r.Error is "network" or "http" or "json")
         {
             // A confirmation dated in the future counts as none.
             var age = DateTime.UtcNow - s.CheckedUtc;
