@@ -21,7 +21,7 @@ public static class Api
         PropertyNameCaseInsensitive = true
     };
 
-    public static string Base
+    private static string Base
     {
         get
         {
