@@ -1,5 +1,5 @@
 /*
- * The engine core that the server hands out after a granted trial or sign-in. LoadCoreAsync
+ * The engine core that the server hands out after a granted trial. LoadCoreAsync
  * fetches it (core.php, base64 in the "core" field); CoreReady says that it arrived, CoreStatus
  * why not.
  */
