@@ -337,14 +337,16 @@ public partial class LoginWindow : Window
 
     private void TxtEmail_KeyDown(object sender, KeyEventArgs e)
     {
-        // Calls the handler directly with null arguments, which Send_Click never reads.
-        if (e.Key == Key.Enter) Send_Click(null!, null!);
+        // Calls the handler directly with null arguments, which Send_Click never reads; not while
+        // BtnSend is disabled, so a pending request is not sent twice.
+        if (e.Key == Key.Enter && BtnSend.IsEnabled) Send_Click(null!, null!);
     }
 
     private void TxtCode_KeyDown(object sender, KeyEventArgs e)
     {
-        // Verify_Click ignores its arguments and checks the six-digit length itself.
-        if (e.Key == Key.Enter) Verify_Click(null!, null!);
+        // Verify_Click ignores its arguments and checks the six-digit length itself; not while
+        // BtnVerify is disabled by a running check.
+        if (e.Key == Key.Enter && BtnVerify.IsEnabled) Verify_Click(null!, null!);
     }
 
     /// <summary>

@@ -44,6 +44,7 @@ public partial class UpdateWindow : Window
             // the bar's Maximum, so 0.374 shows 37%.
             var prog = new Progress<double>(p => { Bar.Value = p; TxtStatus.Text = $"Mengunduh pembaruan… {(int)(p * 100)}%"; });
             var exe = await UpdateService.DownloadAsync(_rel, prog, _cts.Token);
+            _cts.Token.ThrowIfCancellationRequested();   // ditutup saat unduhan baru selesai
             TxtStatus.Text = "Memasang pembaruan… aplikasi akan terbuka lagi otomatis.";
             UpdateService.InstallAndRestart(exe);
             // Set before Shutdown so Later_Click no longer cancels and OnClosing skips the
@@ -73,9 +74,11 @@ public partial class UpdateWindow : Window
 
     /// <summary>
     /// For a mandatory release, any close that is not the installer hand-off quits the whole app.
+    /// Any such close also cancels a running download, so it never goes on to install.
     /// </summary>
     protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
     {
+        if (!Installing) _cts?.Cancel();
         // Wajib: tutup = keluar penuh. TAPI jangan cegah kalau kita mau restart ke updater.
         if (_rel != null && _rel.Mandatory && !Installing) { base.OnClosing(e); Application.Current.Shutdown(); return; }
         base.OnClosing(e);
