@@ -51,7 +51,7 @@ public partial class LoginWindow : Window
         _skipStartupChecks = reason != null;
         // A failed read or any content other than "en" leaves the Indonesian default.
         try { if (File.Exists(LangFile) && File.ReadAllText(LangFile).Trim().ToLower() == "en") _lang = Lang.En; } catch { }
-        TxtVer.Text = "MACRO ENGINE Point Blank Browser v2.2.6";
+        TxtVer.Text = "MACRO ENGINE Point Blank Browser v" + AppInfo.Version;
         TxtEmail.Text = AuthService.LastEmail;
         ApplyLanguage();
         Loaded += OnLoaded;

@@ -16,7 +16,7 @@ namespace MocraEngine;
 /// </summary>
 public static class UpdateService
 {
-    public static Version Current => Parse("2.2.6");
+    public static Version Current => Parse(AppInfo.Version);
 
     /// <summary>Versi rilis terbaru (null kalau tidak perlu update / tidak bisa dicek).</summary>
     public static async Task<ApiResult?> CheckAsync()
