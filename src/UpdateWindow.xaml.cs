@@ -43,10 +43,10 @@ public partial class UpdateWindow : Window
             // Progress created on the UI thread runs its callback there; p runs 0 to 1 to match
             // the bar's Maximum, so 0.374 shows 37%.
             var prog = new Progress<double>(p => { Bar.Value = p; TxtStatus.Text = $"Mengunduh pembaruan… {(int)(p * 100)}%"; });
-            var exe = await UpdateService.DownloadAsync(_rel, prog, _cts.Token);
+            var zip = await UpdateService.DownloadAsync(_rel, prog, _cts.Token);
             _cts.Token.ThrowIfCancellationRequested();   // ditutup saat unduhan baru selesai
             TxtStatus.Text = "Memasang pembaruan… aplikasi akan terbuka lagi otomatis.";
-            UpdateService.InstallAndRestart(exe);
+            UpdateService.InstallAndRestart(zip);
             // Set before Shutdown so Later_Click no longer cancels and OnClosing skips the
             // mandatory-exit branch.
             Installing = true;
