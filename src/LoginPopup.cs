@@ -37,8 +37,8 @@ namespace MocraEngine
         private CheckBox _dontShow;
 
         /// <summary>
-        /// The two card colours form the vertical gradient; Accent colours the badge bar and the
-        /// title, and AccentDk fills the button.
+        /// The two card colours form the vertical gradient; Accent colours the badge bar, the
+        /// title and the link values, and AccentDk fills the button.
         /// </summary>
         private static readonly Color CardTop   = Color.FromRgb(26, 33, 48);
         private static readonly Color CardBot   = Color.FromRgb(20, 26, 38);
@@ -250,8 +250,7 @@ namespace MocraEngine
             {
                 // The button appears only when PopupLinks is blank. If PopupLinks has text but
                 // every row is skipped, neither rows nor the button are shown.
-                var cta = r.PopupButton;
-                string ctaText = string.IsNullOrWhiteSpace(cta) ? "Lihat di Toko" : cta.Trim();
+                string ctaText = string.IsNullOrWhiteSpace(r.PopupButton) ? "Lihat di Toko" : r.PopupButton.Trim();
                 root.Children.Add(MakeCtaButton(ctaText, r.PopupUrl.Trim()));
             }
 
@@ -335,7 +334,7 @@ namespace MocraEngine
                 var val = new TextBlock
                 {
                     Text = value, FontSize = 13, FontWeight = FontWeights.SemiBold,
-                    Foreground = new SolidColorBrush(Color.FromRgb(127, 176, 250)),
+                    Foreground = new SolidColorBrush(Accent),
                     VerticalAlignment = VerticalAlignment.Center,
                     TextTrimming = TextTrimming.CharacterEllipsis
                 };
@@ -353,12 +352,11 @@ namespace MocraEngine
                 };
 
                 // Each handler closes over this row's own URL, so every row opens its own link.
-                string captured = url;
                 rowBorder.MouseEnter += (s, e) => rowBorder.Background = RowHover;
                 rowBorder.MouseLeave += (s, e) => rowBorder.Background = RowBg;
                 // The click opens the URL through OpenUrl, which checks the scheme; the row does
                 // no validation of its own.
-                rowBorder.MouseLeftButtonUp += (s, e) => OpenUrl(captured);
+                rowBorder.MouseLeftButtonUp += (s, e) => OpenUrl(url);
 
                 parent.Children.Add(rowBorder);
             }
