@@ -1,7 +1,6 @@
 /*
  * Names three crosshair drawing styles: dot, dot with cross, and classic cross.
  */
-using System.Text.Json;
 
 namespace MocraEngine;
 
