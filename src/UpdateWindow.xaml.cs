@@ -74,7 +74,7 @@ public partial class UpdateWindow : Window
 
     /// <summary>
     /// For a mandatory release, any close that is not the installer hand-off quits the whole app.
-    /// Any such close also cancels a running download, so it never goes on to install.
+    /// Any close other than that hand-off also cancels a running download, so it never goes on to install.
     /// </summary>
     protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
     {
